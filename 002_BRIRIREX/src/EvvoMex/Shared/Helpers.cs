@@ -50,7 +50,7 @@ namespace EvvoMex.Shared
 
         public static EvvoMex.Shared.V2.SyncManager GetManager()
         {
-            return null;
+            return BRIRIREX.Mobile.Standard.V2.SyncManagerFactory.Current;
         }
 
         /// <summary>

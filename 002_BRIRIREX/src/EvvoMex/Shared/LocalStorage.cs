@@ -364,10 +364,4 @@ namespace EvvoMex.Shared
 			}
         }
     }
-    public enum FileStreamMode
-    {
-        Create,
-        Open,
-        Append
-    }
 }

@@ -3,6 +3,7 @@ using EvvoMex.Shared.V2;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using FOMFolder = EvvoMex.Shared.V2.FOMFolder;
 
 namespace BRIRIREX.Mobile.Standard
 {

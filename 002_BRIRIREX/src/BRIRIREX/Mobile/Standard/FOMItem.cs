@@ -6,6 +6,7 @@ using System.Linq;
 using Xamarin.Forms;
 using MvvmHelpers;
 using EvvoMex.Shared;
+using FOMFolder = EvvoMex.Shared.V2.FOMFolder;
 
 namespace BRIRIREX.Mobile.Standard
 {

@@ -6,6 +6,7 @@ using MvvmHelpers;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Xamarin.Forms;
+using DeltaProcessingCompleteEventArgs = EvvoMex.Shared.V2.DeltaProcessingCompleteEventArgs;
 
 namespace BRIRIREX.Mobile.Standard
 {
