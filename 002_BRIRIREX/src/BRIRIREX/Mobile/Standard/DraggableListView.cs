@@ -1,14 +1,34 @@
+using System.Collections;
 using Xamarin.Forms;
 
 namespace BRIRIREX.Mobile.Standard
 {
     /// <summary>
-    /// Adds nothing to ListView yet.
+    /// A list whose DraggableViewCell rows can be reordered by drag and drop, in ItemsSource itself.
     /// </summary>
     public class DraggableListView : ListView
     {
         public DraggableListView() : base()
         {
+        }
+
+        /// <summary>
+        /// Puts item where target is; the items between them shift by one.
+        /// </summary>
+        public void MoveItem(object item, object target)
+        {
+            var items = ItemsSource as IList;
+
+            if (items == null || item == null || item == target)
+                return;
+
+            int to = items.IndexOf(target);
+
+            if (to < 0 || !items.Contains(item))
+                return;
+
+            items.Remove(item);
+            items.Insert(to, item);
         }
     }
 }
