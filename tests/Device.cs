@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using EvvoMex.Shared;
 using Newtonsoft.Json;
 using Xunit;
@@ -20,8 +22,8 @@ namespace BRIRIREX.Tests
         public string Storage { get; } = Directory.CreateTempSubdirectory("device").FullName;
         public string AppRoot => Path.Combine(Storage, "BRARIVEL");
         public string SettingsFile => Path.Combine(AppRoot, "system", "settings.json");
-        public string AdminUrl { get; set; } = "http://127.0.0.1:9/";
-        public string CdnUrl { get; set; } = "http://127.0.0.1:9/pub/";
+        public string AdminUrl { get; set; } = $"http://127.0.0.1:{FreePort()}/";
+        public string CdnUrl { get; set; } = $"http://127.0.0.1:{FreePort()}/pub/";
 
         static string FindRoot()
         {
@@ -31,16 +33,31 @@ namespace BRIRIREX.Tests
             return dir.FullName;
         }
 
+        /// <summary>A port that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>A document list read as the app reads it, with its paths on this device.</summary>
+        public SyncModels LoadList(string listFile)
+        {
+            LocalStorage.SetDocumentFolderPath(AppRoot, Path.Combine(AppRoot, "FOM"));
+            using (var stream = File.OpenRead(listFile))
+                return SyncModels.GetNewFromStream(stream);
+        }
+
         /// <summary>
         /// Saves the sample list as the app's settings, with the files of every document on disk
         /// but those named, and the given language order (language ids).
         /// </summary>
         public Device WithSavedList(int[] languageOrder, params string[] notDownloaded)
         {
-            LocalStorage.SetDocumentFolderPath(AppRoot, Path.Combine(AppRoot, "FOM"));
-            SyncModels model;
-            using (var stream = File.OpenRead(Path.Combine(Content, "pub", "FileData7.json")))
-                model = SyncModels.GetNewFromStream(stream);
+            SyncModels model = LoadList(Path.Combine(Content, "pub", "FileData7.json"));
 
             foreach (DocumentFile file in model.Files.Where(f => !notDownloaded.Contains(f.MetaDocumentObj.Title)))
             {

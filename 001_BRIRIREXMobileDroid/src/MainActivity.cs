@@ -16,12 +16,15 @@ namespace BRIRIREX.Mobile.Droid
     {
         internal static MainActivity Current { get; private set; }
 
+        SyncService syncService;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             Current = this;
 
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            syncService = new SyncService();
             LoadApplication(new App());
         }
 

@@ -101,6 +101,10 @@ static class Program
         string[] words = Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
         string rest = string.Join(" ", words.Skip(1));
 
+        // An alert is modal: until it is answered, nothing under it can be touched.
+        if (Headless.Alert != null && new[] { "tap", "info", "drag", "back" }.Contains(words[0]))
+            throw new InvalidOperationException("an alert waits for an answer");
+
         switch (words[0])
         {
             case "look":

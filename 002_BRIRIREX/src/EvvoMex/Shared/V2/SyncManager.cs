@@ -19,8 +19,8 @@ namespace EvvoMex.Shared.V2
         public Settings Settings { get { return settings; } }
 
         private Settings settings;
-        private string CdnUrl = "https://cdn.example/pub/";
-        private string AdminUrl = "https://admin.example/";
+        private string CdnUrl = Environment.GetEnvironmentVariable("FOM_CDN_URL") ?? "https://cdn.example/pub/";
+        private string AdminUrl = Environment.GetEnvironmentVariable("FOM_ADMIN_URL") ?? "https://admin.example/";
 
         private string basePath;        
         private string settingsPath;
