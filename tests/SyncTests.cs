@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using BRIRIREX.Mobile;
@@ -112,6 +113,24 @@ namespace BRIRIREX.Tests
             Assert.DoesNotContain("[DocumentSync]", Device.After(output, "wait Settings | Sync | Home"));
             Assert.False((bool)Prefs(device)["syncpending"]);
             Assert.True(DateTime.Now - (DateTime)Prefs(device)["lastsync"] < TimeSpan.FromMinutes(5));
+        }
+
+        [Fact]
+        public void AfterASyncTheIndexPageLinksEveryDocumentFile()
+        {
+            using var server = new Server();
+            using var device = DeviceOn(server.Url);
+
+            device.Run(SyncAnyway + Confirm + Idle);
+
+            string page = File.ReadAllText(Path.Combine(device.AppRoot, "index.html"));
+            Device.InOrder(page, "<h1>Field Operations Manual</h1>", "<ul id=\"root\">", "<span class=\"folder\">Field Operations Manual</span>",
+                "<span class=\"folder\">Equipment</span>", "<span class=\"folder\">Vehicles</span>", "<span class=\"folder\">Safety</span>",
+                "<li><table class=\"rowtable\"><tr><td>Cold Weather Safety</td>", "<li class=\"alt\"><table class=\"rowtable\"><tr><td>First Aid</td>",
+                "<td>Welcome</td>", "<footer>\r\nRevision 1\r\n</footer>");
+            string[] links = Regex.Matches(page, "<a class=\"lang\" href=\"([^\"]+)\">").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(device.LoadList(server.ListFile).Files.Count, links.Length);
+            Assert.All(links, link => Assert.True(File.Exists(Path.Combine(device.AppRoot, Uri.UnescapeDataString(link))), link));
         }
 
         [Fact]

@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -500,13 +502,65 @@ namespace EvvoMex.Shared.V2
             get { return settings.Revision == 0 && settings.Entry == null; }
         }
 
+        /// <summary>
+        /// Writes the index page: the template with the saved list's folder tree, each document
+        /// linking to its local files. Nothing is written while no list is saved, and a failed
+        /// write is swallowed like a failed SaveSettings.
+        /// </summary>
         private void GenerateHtml()
         {
+            if (settings?.Entry == null)
+                return;
+
+            try
+            {
+                var content = new StringBuilder("<ul id=\"root\">\r\n");
+                AppendFolderHtml(content, CreateAddChildFolders(settings.Entry.Folders.FirstOrDefault(f => f.MetaFolderRef == null)));
+                content.Append("</ul>");
+
+                File.WriteAllText(GetHtmlPath(), html.Replace("{{content}}", content.ToString()).Replace("{{versioninfo}}", "Revision " + settings.Revision));
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
+        /// <summary>
+        /// A folder is an open list item with its subfolders, then its documents; each document is
+        /// a row with its title and a link per language file, every other row with class alt.
+        /// </summary>
+        private void AppendFolderHtml(StringBuilder content, FOMFolder folder)
+        {
+            content.Append("<li class=\"liOpen\"><span class=\"folder\">").Append(WebUtility.HtmlEncode(folder.Name)).Append("</span>\r\n<ul>\r\n");
+
+            foreach (var subFolder in folder.SubFolders)
+                AppendFolderHtml(content, subFolder);
+
+            var row = 0;
+            foreach (var document in folder.Documents)
+            {
+                content.Append(row++ % 2 == 1 ? "<li class=\"alt\">" : "<li>")
+                    .Append("<table class=\"rowtable\"><tr><td>").Append(WebUtility.HtmlEncode(document.PrincipalTitle)).Append("</td>");
+
+                foreach (var file in document.Files)
+                {
+                    // Relative to the page, which sits beside the documents folder.
+                    var href = documentsFolderName + "/" + string.Join("/", LocalStorage.GetFolderAndDocPath(file).Split(Path.DirectorySeparatorChar).Select(Uri.EscapeDataString));
+                    content.Append("<td class=\"tdLang\"><a class=\"lang\" href=\"").Append(href).Append("\">").Append(WebUtility.HtmlEncode(file.LanguageShort)).Append("</a></td>");
+                }
+
+                content.Append("</tr></table></li>\r\n");
+            }
+
+            content.Append("</ul>\r\n</li>\r\n");
+        }
+
+        /// <summary>
+        /// Beside the documents folder, not in it, where FolderCleanup would delete it.
+        /// </summary>
         private string GetHtmlPath()
         {
-            return "";
+            return LocalStorage.CombinePath(basePath, "index.html");
         }
     }
 
