@@ -33,6 +33,13 @@ namespace BRIRIREX.Tests
             return dir.FullName;
         }
 
+        /// <summary>The built program of a project under stubs/, in this build's configuration.</summary>
+        public static string Program(string project)
+        {
+            string config = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+            return Path.Combine(Root, "stubs", project, "bin", config, "net10.0", project + ".dll");
+        }
+
         /// <summary>A port that nothing listens on now.</summary>
         public static int FreePort()
         {
@@ -79,10 +86,9 @@ namespace BRIRIREX.Tests
         /// <summary>Runs the device on a script and returns all it printed; it must end by itself.</summary>
         public string Run(string script)
         {
-            string config = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
             var start = new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { Path.Combine(Root, "stubs", "Device", "bin", config, "net10.0", "Device.dll"), "--storage", Storage },
+                ArgumentList = { Program("Device"), "--storage", Storage },
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,

@@ -27,10 +27,9 @@ namespace BRIRIREX.Tests
 
             int port = Device.FreePort();
             Url = $"http://127.0.0.1:{port}/";
-            string config = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
             process = Process.Start(new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { Path.Combine(Device.Root, "stubs", "Server", "bin", config, "net10.0", "Server.dll"), Folder, port.ToString() },
+                ArgumentList = { Device.Program("Server"), Folder, port.ToString() },
                 RedirectStandardOutput = true,
             });
             process.StandardOutput.ReadLine();

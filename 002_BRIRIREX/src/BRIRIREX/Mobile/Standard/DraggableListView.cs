@@ -17,15 +17,8 @@ namespace BRIRIREX.Mobile.Standard
         /// </summary>
         public void MoveItem(object item, object target)
         {
-            var items = ItemsSource as IList;
-
-            if (items == null || item == null || item == target)
-                return;
-
+            var items = (IList)ItemsSource;
             int to = items.IndexOf(target);
-
-            if (to < 0 || !items.Contains(item))
-                return;
 
             items.Remove(item);
             items.Insert(to, item);
