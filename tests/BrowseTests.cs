@@ -27,7 +27,7 @@ namespace BRIRIREX.Tests
             string start = output.Substring(0, output.IndexOf("> tap Enter"));
             Assert.Contains("button: Enter", start);
             Assert.DoesNotContain("row:", start);
-            Device.InOrder(Device.After(output, "tap Enter"), "device: storage permission asked and granted", "alert: No WiFi");
+            Device.InOrder(output, "> tap Enter", "device: storage permission asked and granted", "alert: No WiFi");
             Device.InOrder(Device.After(output, "wait Welcome"), "toolbar: Settings | Sync | Home",
                 "row: [EmptyFolder] Equipment bg #66B3E5FC", "row: [EmptyFolder] Safety bg #66FFFFFF", "row: [File] Welcome");
         }
