@@ -28,7 +28,8 @@ while (true)
         else
         {
             byte[] body = File.ReadAllBytes(path);
-            response.ContentType = path.EndsWith(".json") || path.Contains("api") ? "application/json" : "application/octet-stream";
+            // The list and the admin API's answers (which have no extension) are JSON.
+            response.ContentType = Path.GetExtension(path) is ".json" or "" ? "application/json" : "application/octet-stream";
             response.ContentLength64 = body.Length;
             response.OutputStream.Write(body, 0, body.Length);
         }
