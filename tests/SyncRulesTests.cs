@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using EvvoMex.Shared;
 using EvvoMex.Shared.V2;
@@ -131,6 +132,30 @@ namespace BRIRIREX.Tests
             var moved = await EntryDelta.CreateNew(old, Model(titleOfA: "A renamed"));
             Assert.Equal(new[] { FolderA, FolderA1 }, moved.ChangeFolders.Select(f => f.MetaFolderID).OrderBy(id => id == FolderA1));
             Assert.Equal(Path.Combine("Manual", "A"), moved.ChangeFolders[0].Path);
+        }
+
+        [Fact]
+        public async Task RetryOfADeltaWhoseRenameFailedSavesTheNewList()
+        {
+            var manager = new SyncManager(baseDir);
+            await manager.Initialize();
+            var old = Model();
+            WriteLocal(old, 3);
+            manager.Settings.Entry = old;
+            var renamed = Model(titleOfA: "A renamed");
+            var delta = await EntryDelta.CreateNew(old, renamed);
+            // A file where the renamed folder A1 has to go makes the first rename fail.
+            string blocker = Path.Combine(LocalStorage.DocumentsFolderPath, "Manual", "A renamed", "A1");
+            Directory.CreateDirectory(Path.GetDirectoryName(blocker));
+            File.WriteAllText(blocker, "");
+
+            await manager.ProcessDelta(delta, false, CancellationToken.None, false);
+            Assert.Same(old, manager.Settings.Entry);
+
+            File.Delete(blocker);
+            await manager.ProcessDelta(delta, true, CancellationToken.None, false);
+            Assert.Same(renamed, manager.Settings.Entry);
+            Assert.Equal(1, manager.Settings.Revision);
         }
 
         [Fact]

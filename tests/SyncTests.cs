@@ -116,6 +116,21 @@ namespace BRIRIREX.Tests
         }
 
         [Fact]
+        public void AFileWithNoStatedSizeIsDownloadedWithTheRest()
+        {
+            using var server = new Server();
+            using var device = DeviceOn(server.Url);
+            JObject list = JObject.Parse(File.ReadAllText(server.ListFile));
+            ((JObject)list["Documents"][0]["Files"][0]).Remove("FileSize");
+            File.WriteAllText(server.ListFile, list.ToString());
+
+            device.Run(SyncAnyway + Confirm + Idle);
+
+            AssertHasEveryFile(device, server);
+            Assert.NotNull(Prefs(device)["lastsync"]);
+        }
+
+        [Fact]
         public void AfterASyncTheIndexPageLinksEveryDocumentFile()
         {
             using var server = new Server();

@@ -312,6 +312,10 @@ namespace EvvoMex.Shared
         {
             DirectoryInfo folder = new DirectoryInfo(documentsFolderPath);
 
+            // A documents folder that is not there yet holds nothing to clean.
+            if (!folder.Exists)
+                return;
+
             await FolderCleanup(allowedFiles, folder);
         }
 

@@ -134,6 +134,12 @@ namespace BRIRIREX.Mobile.Standard
                     SubItems.Insert(itm.Index, itm);
                 }
             }
+            // Inserts and removals shift the entries after them, so each one takes its position.
+            for (int i = 0; i < SubItems.Count; i++)
+            {
+                SubItems[i].Index = i;
+                SubItems[i].OnPropertyChanged();
+            }
             OnPropertyChanged();
         }
         int GetPosition(FOMItem itm)
@@ -157,6 +163,7 @@ namespace BRIRIREX.Mobile.Standard
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsIconInfoVisible)));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ItemIcon)));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDownloaded)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Index)));
             });
         }
 

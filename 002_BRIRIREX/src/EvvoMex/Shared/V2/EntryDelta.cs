@@ -159,6 +159,7 @@ namespace EvvoMex.Shared.V2
             var delta = new EntryDelta()
             {
                 DownloadList = failedList,
+                DownloadSize = Convert.ToDouble(failedList.Sum(o => o.FileSize)),
                 IndexDownloaded = indexDowloaded
             };
             return delta;

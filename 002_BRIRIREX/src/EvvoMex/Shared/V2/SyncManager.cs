@@ -162,7 +162,8 @@ namespace EvvoMex.Shared.V2
         /// <summary>
         /// Applies a delta in order: folder renames first, then deletes, then the settings refresh
         /// and downloads. Returns the documents that failed to download; an empty list can also
-        /// mean the renames failed or processDownload was false.
+        /// mean the renames failed or processDownload was false. Any other error is thrown once
+        /// settings are saved.
         /// </summary>
         public async Task<List<DocumentFile>> ProcessDelta(EntryDelta delta, bool retry, CancellationToken token, bool processDownload = true)
         {
@@ -193,8 +194,9 @@ namespace EvvoMex.Shared.V2
                 foreach (var del in delta.DeleteList)
                     LocalStorage.DeleteFile(del);
 
-                //If it is not a retry, refresh settings. Otherwise, continue without touching.
-                if (!retry)
+                //If it is not a retry, refresh settings. A retry refreshes them only if its first
+                //attempt did not, as when a rename failed; otherwise it continues without touching.
+                if (!retry || (delta.NewModel != null && settings.Entry != delta.NewModel))
                     settings.RefreshByNewEntry(delta.NewModel);
 
                 // Settings are saved before downloading, so the new list is on disk even if the
@@ -210,6 +212,7 @@ namespace EvvoMex.Shared.V2
                 await DoFolderCleanup();
 
             } catch (Exception ex) {
+                throw;
             } finally {
                 // The finally block runs on early returns and exceptions too, so settings are
                 // always saved and the HTML is always regenerated.
@@ -292,7 +295,7 @@ namespace EvvoMex.Shared.V2
                                     batchSize,
                                     batchBytesDownloaded,
                                     doc.VisualFileName(),
-                                    doc.FileSize.Value,
+                                    doc.FileSize.GetValueOrDefault(),
                                     totalRead,
                                     failedList.Count);
                             } while (bytesRead > 0);
@@ -321,7 +324,7 @@ namespace EvvoMex.Shared.V2
                             Interlocked.Read(ref batchSize),
                             batchBytesDownloaded,
                             doc.VisualFileName(),
-                            doc.FileSize.Value,
+                            doc.FileSize.GetValueOrDefault(),
                             totalRead,
                             failedList.Count);
                     }
@@ -341,7 +344,7 @@ namespace EvvoMex.Shared.V2
                         Interlocked.Read(ref batchSize),
                         batchBytesDownloaded,
                         doc.VisualFileName(),
-                        doc.FileSize.Value,
+                        doc.FileSize.GetValueOrDefault(),
                         totalRead,
                         failedList.Count);
                 }
