@@ -18,7 +18,7 @@ namespace BRIRIREX.Mobile.Standard
         public static readonly BindableProperty NoOfColumnsProperty =
             BindableProperty.Create(nameof(NoOfColumns), typeof(int), typeof(RepeaterView), 1, propertyChanged: Repopulate);
 
-        public event SelectedItemEventHandLer SelectedItemChanged;
+        public event SelectedItemEventHandler SelectedItemChanged;
 
         public IEnumerable ItemsSource
         {

@@ -8,26 +8,26 @@ namespace BRIRIREX.Mobile.Standard
     /// </summary>
     public class SelectionTapItemEventArgs : EventArgs
     {
-        readonly object Selecteditem;
-        readonly object SelectedSubitem;
+        readonly object selectedObject;
+        readonly object selectedItem;
 
         public SelectionTapItemEventArgs(object selected, object subitem)
         {
-            Selecteditem = selected;
-            SelectedSubitem = subitem;
+            selectedObject = selected;
+            selectedItem = subitem;
         }
         public object SelectedObject
         {
             get
             {
-                return Selecteditem;
+                return selectedObject;
             }
         }
         public object SelectedItem
         {
             get
             {
-                return SelectedSubitem;
+                return selectedItem;
             }
         }
 

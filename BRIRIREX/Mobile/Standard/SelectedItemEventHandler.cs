@@ -3,5 +3,5 @@ namespace BRIRIREX.Mobile.Standard
     /// <summary>
     /// Handler signature for tap-selection events.
     /// </summary>
-    public delegate void SelectedItemEventHandLer(object sender, SelectionTapItemEventArgs args);
+    public delegate void SelectedItemEventHandler(object sender, SelectionTapItemEventArgs args);
 }
