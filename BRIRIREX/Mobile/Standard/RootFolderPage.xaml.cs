@@ -28,14 +28,14 @@ namespace BRIRIREX.Mobile.Standard
 
 			vm.SyncFinished += Vm_SyncFinished;
 
-			MessagingCenter.Subscribe<SyncManager>(this, "SETTINGSSAVED", (m) => Init.Execute(null));
+			MessagingCenter.Subscribe<SyncManager>(this, Messages.SettingsSaved, (m) => Init.Execute(null));
 
-			MessagingCenter.Subscribe<SyncMessage>(this, "INITDOWLOAD", (m) =>
+			MessagingCenter.Subscribe<SyncMessage>(this, Messages.InitDowload, (m) =>
 			{
 				InitDowload();
 			});
 
-			MessagingCenter.Subscribe<SyncMessage>(this, "STORAGEPERMISSIONGRANTED", (m) =>
+			MessagingCenter.Subscribe<SyncMessage>(this, Messages.StoragePermission, (m) =>
 			{
 				InitDowload();
             });
@@ -124,8 +124,7 @@ namespace BRIRIREX.Mobile.Standard
 
 	                    await SyncManagerFactory.Initialize();
 
-                        var whatevs = await SyncManagerFactory.Current.GenerateFolderHierarchy();
-                        var rootFolder = whatevs;
+                        var rootFolder = await SyncManagerFactory.Current.GenerateFolderHierarchy();
 
 	                    if (rootFolder != null)
 	                    {

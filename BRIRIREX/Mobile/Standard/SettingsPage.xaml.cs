@@ -56,7 +56,7 @@ namespace BRIRIREX.Mobile.Standard
                 // The download-start message is sent on the main thread, after settings are reset.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    MessagingCenter.Send<SyncMessage>(new SyncMessage(), "INITDOWLOAD");
+                    MessagingCenter.Send<SyncMessage>(new SyncMessage(), Messages.InitDowload);
                 });
                 // Popping only after sending the message returns the user to the screen showing
                 // the new sync.
