@@ -58,11 +58,9 @@ namespace BRIRIREX.Mobile.Standard
 
         private void RepeaterView_SelectedItemChanged(object sender, SelectionTapItemEventArgs args)
         {
-            var item = args.SelectedObject;
-            var selectedItem = args.SelectedItem as DocumentFile;
-            // Uses the field selectedItem for the description, not the tapped file held in the
-            // local of the same name.
-            FOMFolderView.OpenFileDocument(selectedItem, this.selectedItem.Description);
+            var file = args.SelectedItem as DocumentFile;
+            // The tapped file opens under the shown document's description.
+            FOMFolderView.OpenFileDocument(file, selectedItem.Description);
         }
 
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System_Date = System.DateTime;
 
 namespace EvvoMex.Shared.V2
 {
@@ -63,10 +62,10 @@ namespace EvvoMex.Shared.V2
                 {
                     // Folders are matched by MetaFolderID; a folder absent from the old index is
                     // not listed here.
-                    var Folder = oldModel.Folders.FirstOrDefault(o => (o.MetaFolderID == f.MetaFolderID));
-                    if (Folder != null && (Folder.Path != f.Path))
+                    var oldFolder = oldModel.Folders.FirstOrDefault(o => (o.MetaFolderID == f.MetaFolderID));
+                    if (oldFolder != null && (oldFolder.Path != f.Path))
                     {
-                        result.ChangeFolders.Add(Folder);
+                        result.ChangeFolders.Add(oldFolder);
                     }
                 }
             }

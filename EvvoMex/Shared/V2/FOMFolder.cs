@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EvvoMex.Shared.V2;
-using System_Date = System.DateTime;
 
 namespace EvvoMex.Shared.V2
 {

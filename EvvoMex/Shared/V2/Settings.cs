@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvvoMex.Shared.V2;
-using System_Date = System.DateTime;
 
 namespace EvvoMex.Shared.V2
 {

@@ -376,10 +376,7 @@ namespace EvvoMex.Shared.V2
                 httpClient.BaseAddress = new Uri(GetUrlServer());
             }
 
-            var urlToUse = "";
-            urlToUse = fileName;
-
-            return await httpClient.GetStreamAsync(urlToUse);
+            return await httpClient.GetStreamAsync(fileName);
         }
 
         private async Task<SyncModels> GetNewEntrySetting()
@@ -424,10 +421,7 @@ namespace EvvoMex.Shared.V2
 
                     try
                     {
-                        var url = "1";
-
-                        var drm = JsonConvert.DeserializeObject<AppSyncManager>(await client.GetStringAsync("api/publisher/" + url));
-                        currentAppID = drm;
+                        currentAppID = JsonConvert.DeserializeObject<AppSyncManager>(await client.GetStringAsync("api/publisher/1"));
 
                         return true;
                     }
