@@ -10,7 +10,8 @@ using FOMFolder = EvvoMex.Shared.V2.FOMFolder;
 namespace BRIRIREX.Tests
 {
     /// <summary>
-    /// Jobs 1, 3, 4, 6 and 7 on the stand-in device, from a saved list of the sample manual.
+    /// The start, browsing, document details, the language order and the start screen on the
+    /// stand-in device, from a saved list of the sample manual.
     /// </summary>
     public class BrowseTests
     {

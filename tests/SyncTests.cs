@@ -19,7 +19,7 @@ using Xunit;
 namespace BRIRIREX.Tests
 {
     /// <summary>
-    /// Jobs 2 and 5 on the stand-in device, against the document server on loopback.
+    /// Sync and reset on the stand-in device, against the document server on loopback.
     /// </summary>
     public class SyncTests
     {
